@@ -372,7 +372,7 @@ namespace SlidebarNotifierLib
   {
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(1)]
-    void NotifyMessageEvent([In()] int nTpye, [In()] int vParam);
+    void NotifyMessageEvent([In()] int nType, [In()] int vParam);
 
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(2)]
@@ -389,9 +389,6 @@ namespace SlidebarNotifierLib
   [ComVisible(false)]
   public delegate void _INotifierEvents_NotifyGeneralMessageTEventEventHandler([In()] int wParam, [In()] int lParam, [In()] int vParam);
   
-  /// <summary>
-  /// The nTpye spelling matches the event interface parameter as declared.
-  /// </summary>
   [ComVisible(false)]
-  public delegate void _INotifierEvents_NotifyMessageEventEventHandler([In()] int nTpye, [In()] int vParam);
+  public delegate void _INotifierEvents_NotifyMessageEventEventHandler([In()] int nType, [In()] int vParam);
 }
