@@ -84,7 +84,6 @@ namespace SlidebarNotifierLib
     /// </summary>
     private void Init()
     {
-      IConnectionPoint pCP = null;
       System.Guid g = new System.Guid(new byte[] {
                   12,
                   203,
@@ -105,8 +104,7 @@ namespace SlidebarNotifierLib
       // The byte array is the little-endian layout of the _INotifierEvents GUID declared below, so
       // FindConnectionPoint looks up that interface's event source. Changing either value without
       // the other makes the lookup miss.
-      m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
-      m_ConnectionPoint = ((IConnectionPoint)(pCP));
+      m_ConnectionPointContainer.FindConnectionPoint(ref g, out m_ConnectionPoint);
       m_aEventSinkHelpers = new ArrayList();
     }
     
@@ -126,11 +124,9 @@ namespace SlidebarNotifierLib
             this.Init();
           }
           _INotifierEvents_SinkHelper eventSinkHelper = new _INotifierEvents_SinkHelper();
-          int cookie = 0;
           // Every add gets its own sink and cookie. The cookie is kept so remove can Unadvise
           // exactly that subscription.
-          m_ConnectionPoint.Advise(eventSinkHelper, out cookie);
-          eventSinkHelper.m_dwCookie = cookie;
+          m_ConnectionPoint.Advise(eventSinkHelper, out eventSinkHelper.m_dwCookie);
           // The delegate is set only after Advise returns. If Advise throws, the helper is never
           // listed and nothing is left to remove.
           eventSinkHelper.m_NotifyMessageEventDelegate = value;
@@ -198,9 +194,7 @@ namespace SlidebarNotifierLib
             this.Init();
           }
           _INotifierEvents_SinkHelper eventSinkHelper = new _INotifierEvents_SinkHelper();
-          int cookie = 0;
-          m_ConnectionPoint.Advise(eventSinkHelper, out cookie);
-          eventSinkHelper.m_dwCookie = cookie;
+          m_ConnectionPoint.Advise(eventSinkHelper, out eventSinkHelper.m_dwCookie);
           eventSinkHelper.m_NotifyGeneralMessageEventDelegate = value;
           m_aEventSinkHelpers.Add(eventSinkHelper);
         }
@@ -256,9 +250,7 @@ namespace SlidebarNotifierLib
             this.Init();
           }
           _INotifierEvents_SinkHelper eventSinkHelper = new _INotifierEvents_SinkHelper();
-          int cookie = 0;
-          m_ConnectionPoint.Advise(eventSinkHelper, out cookie);
-          eventSinkHelper.m_dwCookie = cookie;
+          m_ConnectionPoint.Advise(eventSinkHelper, out eventSinkHelper.m_dwCookie);
           eventSinkHelper.m_NotifyGeneralMessageTEventDelegate = value;
           m_aEventSinkHelpers.Add(eventSinkHelper);
         }
